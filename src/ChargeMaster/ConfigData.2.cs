@@ -370,7 +370,25 @@ namespace ChargeMaster
             }
         }
 
+        public static DataTable QueryID(int id)
+        {
+            if (!System.IO.File.Exists(Access.destin))
+            {
+                System.IO.File.Copy(Access.source, Access.destin, true);
+            }
+            string strCmd = "Select * from ChargeInfo where ID=@ID";
+            OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString);
+            cnn.Open();
+            OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
+            cmd.Parameters.AddWithValue("@ID", id);
 
+            DataTable tb = new DataTable();
+            OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
+            sda.SelectCommand = cmd;
+            sda.Fill(tb);
+            cnn.Close();
+            return tb;
+        }
 
         public static int Execute(string sql)
         {
