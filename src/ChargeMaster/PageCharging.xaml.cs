@@ -45,6 +45,24 @@ namespace ChargeMaster
 
         public int cell8Flag = 0;
 
+        public PageCharging()
+        {
+            InitializeComponent();
+            // Each source is shown on the plotters whose axis titles name it.
+            source1 = new ObservableDataSource<System.Windows.Point>();
+            source2 = new ObservableDataSource<System.Windows.Point>();
+            source3 = new ObservableDataSource<System.Windows.Point>();
+            source4 = new ObservableDataSource<System.Windows.Point>();
+            plotter.AddLineGraph(source1);
+            plotter5.AddLineGraph(source1);
+            plotter2.AddLineGraph(source2);
+            plotter6.AddLineGraph(source2);
+            plotter3.AddLineGraph(source3);
+            plotter7.AddLineGraph(source3);
+            plotter4.AddLineGraph(source4);
+            plotter8.AddLineGraph(source4);
+        }
+
         public MainWindow ParentWindow
         {
             get { return parentWindow; }
