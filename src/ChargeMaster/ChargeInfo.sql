@@ -1,0 +1,2 @@
+CREATE TABLE ChargeInfo (ID COUNTER PRIMARY KEY, Name TEXT(50), BattType INTEGER, Cell INTEGER, LiPwmMode INTEGER, NiPwmMode INTEGER, PbPwmMode INTEGER, CCurrent INTEGER, DCurrent INTEGER, CellVoltage INTEGER, EndVoltage INTEGER, R_PeakCount INTEGER, CycleType INTEGER, Cyc_count INTEGER, Trickle INTEGER);
+CREATE TABLE Versions (version_id INTEGER, SN TEXT(64), softwareVersion TEXT(16), content MEMO, data LONGBINARY);
