@@ -13,7 +13,6 @@ namespace ChargeMaster
             InitializeComponent();
             vtitle.Content = title;
             plotter.AddLineGraph(source);
-            plotter.FitToView();
         }
     }
 }
