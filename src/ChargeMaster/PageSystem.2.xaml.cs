@@ -11,6 +11,7 @@ using UsbLibrary;
 using Xceed.Wpf.Toolkit;
 using System.Net;
 using System.Data;
+using System.Configuration;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 
 namespace ChargeMaster
@@ -156,7 +157,7 @@ namespace ChargeMaster
             {
                 int updataflag = 0;
                 WebClient request = new WebClient();
-                Uri uri = new Uri("http://upgrade.example/?SN=" + machine_info.machine_id);
+                Uri uri = new Uri(ConfigurationManager.AppSettings["UpgradeServer"] + "?SN=" + machine_info.machine_id);
                 String results = null;
                 try
                 {
