@@ -345,23 +345,7 @@ namespace ChargeMaster
         {
             try
             {
-                if (!System.IO.File.Exists(Access.destin))
-                {
-                    System.IO.File.Copy(Access.source, Access.destin, true);
-                }
-                string strCmd = "Select * from Versions  where SN=@SN order by softwareVersion  desc";
-                OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString);
-                cnn.Open();
-                OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd,cnn);
-                cmd.Parameters.AddWithValue("@SN",sn);
-               
-                DataTable tb = new DataTable();
-                OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
-                sda.SelectCommand = cmd;
-                sda.Fill(tb);
-                cnn.Close();
-                return tb;
-                
+                return QueryWith("Select * from Versions  where SN=@SN order by softwareVersion  desc", "@SN", sn);
 
             }
             catch (Exception e)
@@ -372,15 +356,20 @@ namespace ChargeMaster
 
         public static DataTable QueryID(int id)
         {
+            return QueryWith("Select * from ChargeInfo where ID=@ID", "@ID", id);
+        }
+
+        // Runs a select that takes one parameter, copying the database to destin first if needed.
+        private static DataTable QueryWith(string strCmd, string name, object value)
+        {
             if (!System.IO.File.Exists(Access.destin))
             {
                 System.IO.File.Copy(Access.source, Access.destin, true);
             }
-            string strCmd = "Select * from ChargeInfo where ID=@ID";
             OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString);
             cnn.Open();
             OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
-            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue(name, value);
 
             DataTable tb = new DataTable();
             OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
