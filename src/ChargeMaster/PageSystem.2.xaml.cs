@@ -104,6 +104,10 @@ namespace ChargeMaster
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 10);
+            mytime.Tick += new EventHandler(mytime_Elapsed);
+            mytime.Interval = new TimeSpan(0, 0, 0, 3);
+            percenttime.Tick += new EventHandler(percenttime_Elapsed);
+            percenttime.Interval = new TimeSpan(0, 0, 0, 1);
             updatefirmware.IsEnabled = false;
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new DoTask(ProcessWeb));
         }
@@ -128,7 +132,7 @@ namespace ChargeMaster
                 if (row["SN"].ToString().Contains(machine_info.core_type)==true)
                 {
                     MachineTypeChess = row["SN"].ToString().Substring(28, 2);
-                    if (System.Convert.ToByte(MachineTypeChess) == machine_info.mctype)
+                    if (System.Convert.ToByte(MachineTypeChess, 16) == machine_info.mctype)
                     {
                         ver = float.Parse(row["softwareVersion"].ToString());
                         files[n] = new FrimwareFile((byte[])row["data"], (int)row["version_id"]);
@@ -174,7 +178,15 @@ namespace ChargeMaster
                     {
                         if (!file_ids.ContainsKey(Vs[i].id))
                         {
-                            byte[] data = request.DownloadData(Vs[i].download_url);
+                            byte[] data;
+                            try
+                            {
+                                data = request.DownloadData(Vs[i].download_url);
+                            }
+                            catch (WebException)
+                            {
+                                continue;
+                            }
                             Access.SaveBinaryData(Vs[i].id, machine_info.machine_id, Vs[i].version, Vs[i].memo.en, data);
                             updataflag = 1;
                         }
@@ -184,6 +196,7 @@ namespace ChargeMaster
                         loadFilelist();
                     }
                 }               
+                request.Dispose();
             }      
         }
 
@@ -421,10 +434,6 @@ namespace ChargeMaster
             }   
             else
             {
-                mytime.Tick += new EventHandler(mytime_Elapsed);
-                mytime.Interval = new TimeSpan(0, 0, 0, 3);
-                percenttime.Tick += new EventHandler(percenttime_Elapsed);
-                percenttime.Interval = new TimeSpan(0, 0, 0, 1);
                 if (files.Length == 0) return;
                 loadfile(files[files_id[firmwarelist.SelectedIndex]]);
                 if (max_add > 0xE800)

@@ -25,6 +25,9 @@ namespace ChargeMaster
 
         private bool is_encrypt;
         private ChargeData cdata;
+        // True while loaddevdata copies the device's settings into the controls, so the handlers
+        // that those changes raise send nothing back.
+        private bool loading;
 
         private DispatcherTimer dispatcherTimer;
 
@@ -149,7 +152,15 @@ namespace ChargeMaster
                 {
                     if (!file_ids.ContainsKey(Vs[i].id))
                     {
-                        byte[] data = wc.DownloadData(Vs[i].download_url);
+                        byte[] data;
+                        try
+                        {
+                            data = wc.DownloadData(Vs[i].download_url);
+                        }
+                        catch (System.Net.WebException)
+                        {
+                            continue;
+                        }
                         Access.SaveBinaryData(Vs[i].id, machine_info.machine_id, Vs[i].version, Vs[i].memo, data);
                         new_firmware = 1;
                     }
@@ -160,6 +171,7 @@ namespace ChargeMaster
                     loadFilelist();
                 }
             }
+            wc.Dispose();
         }
 
         private void firmwarelist_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -187,6 +199,7 @@ namespace ChargeMaster
             if (inPacket.Length > 1)
             {
                 dealchargedata();
+                loading = true;
                 tx_cyctime.Value = cdata.CycleTime;
                 ck_timelimt.IsChecked = cdata.TimeLimitEnable;
                 tx_timelimt.Value = cdata.TimeLimit;
@@ -195,6 +208,7 @@ namespace ChargeMaster
                 tx_temp_limt.Value = cdata.TempLimit;
                 ck_sys_buzz_on.IsChecked = cdata.SysBuzz;
                 ck_key_buzz_on.IsChecked = cdata.KeyBuzz;
+                loading = false;
 
                 if (ck_timelimt.IsChecked == false)
                 {
@@ -302,6 +316,7 @@ namespace ChargeMaster
 
         private void sendData(byte cmd)
         {
+            if (loading) return;
             cdata.cmd1 = cmd;
             getdata();
             if (DealtransferData.sendData(0x11, cdata))
