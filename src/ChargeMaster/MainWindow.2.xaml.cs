@@ -531,8 +531,11 @@ namespace ChargeMaster
                                 p4.cell8Flag = 1;
 
                                 p3.cell8flag = 1;
-                                p1.ChgCurrent(data[4], data[5] / 10);
-                                p3.CurrentChange(data[4], data[5] / 10);
+                                if (data.Length > 1)
+                                {
+                                    p1.ChgCurrent(data[4], data[5] / 10);
+                                    p3.CurrentChange(data[4], data[5] / 10);
+                                }
                                 p3.cob_cell.Maximum = 8;
                                 p2.cell8flag = 1;
                             }

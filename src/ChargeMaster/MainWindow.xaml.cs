@@ -122,6 +122,7 @@ namespace ChargeMaster
                 if (data[0] == 1)
                 {
                     frm.Navigate(p4);
+                    ischarging = true;
                     p1.setChargeModel(Convert.ToInt16(data[1]), Convert.ToInt16(data[3]));
                     p4.startCharging();
                     return;
