@@ -166,7 +166,7 @@ namespace ChargeMaster
                 DealtransferData.sendData(0x55);
                 inPacket = DealtransferData.getData(0x55);
 
-                if (inPacket[0] == 3 || inPacket[0] == 4)
+                if (inPacket[0] == 2 || inPacket[0] == 3 || inPacket[0] == 4)
                 {
                     if (this.Dispatcher.CheckAccess())
                         showErrInfo();
