@@ -351,7 +351,7 @@ namespace ChargeMaster
             }
             switch (type)
             {
-                case (int)BATTERY_TYPE.BATTERY_TYPE_LIFEPO4:
+                case (int)BATTERY_TYPE.BATTERY_TYPE_LIHV:
                     cob_ch_end_voltage.Minimum = 4.0;
                     cob_ch_end_voltage.Maximum = 4.3;
                     cob_dch_cellvoltage.Minimum= 3.0;
@@ -363,7 +363,7 @@ namespace ChargeMaster
                     cob_dch_cellvoltage.Minimum = 2.5;
                     cob_dch_cellvoltage.Maximum = 2.8;
                     break;
-                case (int)BATTERY_TYPE.BATTERY_TYPE_LIHV:
+                case (int)BATTERY_TYPE.BATTERY_TYPE_LIFEPO4:
                     cob_ch_end_voltage.Minimum = 3.4;
                     cob_ch_end_voltage.Maximum = 3.7;
                     cob_dch_cellvoltage.Minimum = 2.0;

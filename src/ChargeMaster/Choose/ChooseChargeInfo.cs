@@ -196,7 +196,7 @@ namespace ChargeMaster.Choose
 
                 rbtn2.Name = "rbtn2"; rbtn2.GroupName = "rbtn";
                 if (page.FindName("rbtn2") != null) page.UnregisterName("rbtn2");
-                page.RegisterName("rbtn2", rbtn);
+                page.RegisterName("rbtn2", rbtn2);
                 rbtn2.HorizontalAlignment = HorizontalAlignment.Left;
                 rbtn2.VerticalAlignment = VerticalAlignment.Top;
                 rbtn2.Margin = new Thickness(210, 130, 0, 0);

@@ -179,11 +179,11 @@ namespace ChargeMaster.Choose
 
             if (mydata.CycleType == 1)
             {
-                rb.IsChecked = true;
+                rb2.IsChecked = true;
             }
             else
             {
-                rb2.IsChecked = true;
+                rb.IsChecked = true;
             }
             rb.Checked += rbtn_Checked;
             rb2.Checked += rbtn_Checked;
