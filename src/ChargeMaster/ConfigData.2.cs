@@ -324,14 +324,16 @@ namespace ChargeMaster
                 {
                     System.IO.File.Copy(source, destin, true);
                 }
-                System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(connectionString);
-                conn.Open();
-                OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
-                DataTable tb = new DataTable();
-                sda.SelectCommand = new System.Data.OleDb.OleDbCommand(sql, conn);
-                sda.Fill(tb);
-                conn.Close();
-                return tb;
+                using (System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(connectionString))
+                {
+                    conn.Open();
+                    OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
+                    DataTable tb = new DataTable();
+                    sda.SelectCommand = new System.Data.OleDb.OleDbCommand(sql, conn);
+                    sda.Fill(tb);
+                    conn.Close();
+                    return tb;
+                }
             }
             catch (Exception e)
             {
@@ -366,17 +368,19 @@ namespace ChargeMaster
             {
                 System.IO.File.Copy(Access.source, Access.destin, true);
             }
-            OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString);
-            cnn.Open();
-            OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
-            cmd.Parameters.AddWithValue(name, value);
+            using (OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString))
+            {
+                cnn.Open();
+                OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
+                cmd.Parameters.AddWithValue(name, value);
 
-            DataTable tb = new DataTable();
-            OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
-            sda.SelectCommand = cmd;
-            sda.Fill(tb);
-            cnn.Close();
-            return tb;
+                DataTable tb = new DataTable();
+                OleDbDataAdapter sda = new System.Data.OleDb.OleDbDataAdapter();
+                sda.SelectCommand = cmd;
+                sda.Fill(tb);
+                cnn.Close();
+                return tb;
+            }
         }
 
         public static int Execute(string sql)
@@ -388,12 +392,14 @@ namespace ChargeMaster
                 {
                     System.IO.File.Copy(Access.source, Access.destin, true);
                 }
-                System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(connectionString);
-                conn.Open();
-                System.Data.OleDb.OleDbCommand com = new System.Data.OleDb.OleDbCommand(sql, conn);
-                int rowAffect = com.ExecuteNonQuery();
-                conn.Close();
-                return rowAffect;
+                using (System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(connectionString))
+                {
+                    conn.Open();
+                    System.Data.OleDb.OleDbCommand com = new System.Data.OleDb.OleDbCommand(sql, conn);
+                    int rowAffect = com.ExecuteNonQuery();
+                    conn.Close();
+                    return rowAffect;
+                }
             }
             catch (Exception e)
             {
@@ -412,18 +418,20 @@ namespace ChargeMaster
                     System.IO.File.Copy(Access.source, Access.destin, true);
                 }
                 string strCmd = "insert into Versions(version_id,SN,softwareVersion,content,data) values(@version_id,@SN,@softwareVersion,@content,@data)";
-                OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString);
-                cnn.Open();
-                OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
+                using (OleDbConnection cnn = new System.Data.OleDb.OleDbConnection(Access.connectionString))
+                {
+                    cnn.Open();
+                    OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(strCmd, cnn);
 
-                cmd.Parameters.AddWithValue("@version_id",version_id);
-                cmd.Parameters.AddWithValue("@SN", SN);
-                cmd.Parameters.AddWithValue("@softwareVersion",softwareVersion);
-                cmd.Parameters.AddWithValue("@content", content);
-                cmd.Parameters.AddWithValue("@data", data);
-                int rowAffect = cmd.ExecuteNonQuery();
-                cnn.Close();
-                return rowAffect;
+                    cmd.Parameters.AddWithValue("@version_id",version_id);
+                    cmd.Parameters.AddWithValue("@SN", SN);
+                    cmd.Parameters.AddWithValue("@softwareVersion",softwareVersion);
+                    cmd.Parameters.AddWithValue("@content", content);
+                    cmd.Parameters.AddWithValue("@data", data);
+                    int rowAffect = cmd.ExecuteNonQuery();
+                    cnn.Close();
+                    return rowAffect;
+                }
             }
             catch (Exception e)
             {

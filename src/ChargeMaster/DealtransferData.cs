@@ -255,8 +255,8 @@ namespace ChargeMaster
 
         /// <summary>
         /// Returns the payload of the received frame for the given command, or a one-byte array
-        /// when the frame is too short, its length byte is larger than the buffer, the checksum
-        /// fails or the command has no reply.
+        /// when the frame is too short, its length byte puts the checksum past the buffer, the
+        /// checksum fails or the command has no reply.
         /// </summary>
         static public byte[] getData(byte CMD)
         {
@@ -266,7 +266,7 @@ namespace ChargeMaster
 				return new byte[1];
 			}
 		
-			if (buf[2] > buf.Length)
+			if (buf[2] + 2 >= buf.Length)
 			{
 				return new byte[1];
 			}

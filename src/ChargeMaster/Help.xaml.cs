@@ -31,8 +31,10 @@ namespace ChargeMaster
         {
             // FileMode.Open throws if help.txt is not in the current directory.
             FileStream fs1 = new FileStream("help.txt", FileMode.Open, FileAccess.Read);   
-            StreamReader sr = new StreamReader(fs1, Encoding.Default);
-            textBoxHelp.Text = sr.ReadToEnd();
+            using (StreamReader sr = new StreamReader(fs1, Encoding.Default))
+            {
+                textBoxHelp.Text = sr.ReadToEnd();
+            }
         }
         private void PDFHELP_Click(object sender, RoutedEventArgs e)
         {
