@@ -162,10 +162,10 @@ namespace ChargeMaster
 
             byte[] data;
 
-            // Query 87 comes first because the cell flag it sets decides how the query 95 currents
-            // are scaled below.
-            DealtransferData.sendData(87);
-            data = DealtransferData.getData(87);
+            // The machine-id query comes first because the cell flag it sets decides how the
+            // status currents are scaled below.
+            DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
+            data = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
             // A reply starting with this fixed six-character sequence raises the home page's cell
             // maximum and sets the charging page's cell8Flag; a timed-out reply is one byte long
             // and is skipped.
@@ -177,8 +177,8 @@ namespace ChargeMaster
                 p4.cell8Flag = 1;
 
             }
-            DealtransferData.sendData(95);
-            data = DealtransferData.getData(95);
+            DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STATUS_FEED);
+            data = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_STATUS_FEED);
             if (data.Length > 1)
             {
                 // Integer division truncates: with data[4]=55 and data[5]=20 the flagged branch
@@ -202,12 +202,12 @@ namespace ChargeMaster
                     p2.cell8flag = 0;
                 }
 
-                // Values 1 and 4 send command 254 before showing home; 2 and 3 only show home; any
-                // other value leaves the home page already shown.
+                // Values 1 and 4 send the stop command before showing home; 2 and 3 only show
+                // home; any other value leaves the home page already shown.
                 if (data[0] == 1)
                 {
 
-                    DealtransferData.sendData(254);
+                    DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STOP_CHARGER);
                     frm.Navigate(p1);
                 }
                 else if (data[0] == 2)
@@ -220,7 +220,7 @@ namespace ChargeMaster
                 }
                 else if (data[0] == 4)
                 {
-                    DealtransferData.sendData(254);
+                    DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STOP_CHARGER);
                     frm.Navigate(p1);
                 }
 
@@ -490,9 +490,9 @@ namespace ChargeMaster
 
         /// <summary>
         /// Runs only while not connected. It sets the port's ids and probes for the device; after
-        /// the first call it also reads currents (95), the cell code and the identity record (87).
-        /// Any exception shows "Connecting" in white, and CCflag is set only if no step threw or
-        /// returned early.
+        /// the first call it also reads currents (status feed), the cell code and the identity
+        /// record (machine id). Any exception shows "Connecting" in white, and CCflag is set only
+        /// if no step threw or returned early.
         /// </summary>
         private void usbSendConnectData()
         {
@@ -509,8 +509,8 @@ namespace ChargeMaster
                     {
                         byte[] data;
 
-                        DealtransferData.sendData(95);
-                        data = DealtransferData.getData(95);
+                        DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STATUS_FEED);
+                        data = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_STATUS_FEED);
                         if (data.Length > 1)
                         {
                             // Currents are applied scaled by ten first, then applied again with
@@ -519,8 +519,8 @@ namespace ChargeMaster
                             p3.CurrentChange(data[4] / 10, data[5] / 10);
                         }
 
-                        DealtransferData.sendData(87);
-                        byte[] data1 = DealtransferData.getData(87);
+                        DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
+                        byte[] data1 = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
                         if (data1.Length > 1)
                         {
 
@@ -551,11 +551,11 @@ namespace ChargeMaster
                             }
                             p1.setMaxcellp1();
                         }
-                        // Command 87 is sent again and its reply read as the 16-byte identity
-                        // record; a failed send ends the call before CCflag is set.
-                        if (DealtransferData.sendData(87) == false)
+                        // The machine-id command is sent again and its reply read as the 16-byte
+                        // identity record; a failed send ends the call before CCflag is set.
+                        if (DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID) == false)
                             return;
-                        b = DealtransferData.getData(87);
+                        b = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
 
                         if (b.Length > 1)
                         {

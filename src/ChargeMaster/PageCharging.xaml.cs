@@ -112,8 +112,8 @@ namespace ChargeMaster
 
         private void showErrInfo()
         {
-            DealtransferData.sendData(0x55);
-            inPacket = DealtransferData.getData(0x55);
+            DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_TAKE_DATA);
+            inPacket = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_TAKE_DATA);
 
             if (inPacket.Length > 1)
             {
@@ -163,8 +163,8 @@ namespace ChargeMaster
             Thread.Sleep(200);
             while (true)
             {
-                DealtransferData.sendData(0x55);
-                inPacket = DealtransferData.getData(0x55);
+                DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_TAKE_DATA);
+                inPacket = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_TAKE_DATA);
 
                 if (inPacket[0] == 2 || inPacket[0] == 3 || inPacket[0] == 4)
                 {
@@ -384,7 +384,7 @@ namespace ChargeMaster
         private void btn_Stop_Click(object sender, RoutedEventArgs e)
         {
             int i = 0;
-            DealtransferData.sendData(0xFE);
+            DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STOP_CHARGER);
             inPacket = new byte[65];
             simThread.Abort();
             parentWindow.endCharging();

@@ -216,11 +216,11 @@ namespace ChargeMaster
         private void loaddevdata()
         {
             cdata = new ChargeData();         
-            if (DealtransferData.sendData((byte)0x5A) == false)
+            if (DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_SYSTEM_FEED) == false)
             {
                 return;
             }
-            inPacket = DealtransferData.getData(0x5A);            
+            inPacket = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_SYSTEM_FEED);            
             if (inPacket.Length > 1)
             {
                 dealchargedata();
@@ -250,11 +250,11 @@ namespace ChargeMaster
                 }
             }
 
-            if (DealtransferData.sendData((byte)0x57) == false)
+            if (DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID) == false)
             {
                 return;
             }
-            inPacket = DealtransferData.getData(0x57);
+            inPacket = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
             if (inPacket.Length > 1)
             {
                 byte chksum = 0;
@@ -356,7 +356,7 @@ namespace ChargeMaster
         {
             cdata.cmd1 = cmd;
             getdata();
-            if (DealtransferData.sendData((byte)0x11, cdata) == true)
+            if (DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_SYSTEM_SET_SAVE, cdata) == true)
             {
                 if (DealtransferData.getReplyData() == false)
                 {
@@ -419,7 +419,7 @@ namespace ChargeMaster
                 }
                 if(HIDDevice.OutputLength==65)
                 {
-                    DealtransferData.sendData((byte)0x88);
+                    DealtransferData.sendData(DealtransferData.CMD_USB_UPDATE);
                     HIDDevice.OutputLength = 0;
                 }
                 addSend = 0;
@@ -441,7 +441,7 @@ namespace ChargeMaster
                     MessageBox.Show("Err file Length(" + max_add + ")");
                     return;
                 }
-                DealtransferData.sendData((byte)0x88);
+                DealtransferData.sendData(DealtransferData.CMD_USB_UPDATE);
                 mytime.Start();
                 addSend = 0;
                 progressBar1.Value = 0;

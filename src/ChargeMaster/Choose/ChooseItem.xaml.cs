@@ -17,19 +17,19 @@ namespace ChargeMaster.Choose
             mydata = data;
             switch (step)
             {
-                case 0:
+                case (int)Core.OptionType.BATTERY_TYPE:
                     selectType();
                     break;
-                case 1:
+                case (int)Core.OptionType.PWM_MODE:
                     selectMode();
                     break;
-                case 2:
+                case (int)Core.OptionType.CELL_COUNT:
                     selectCell();
                     break;
-                case 3:
+                case (int)Core.OptionType.CURRENT:
                     selectCurrent();
                     break;
-                case 4:
+                case (int)Core.OptionType.CYCLE:
                     selectCount();
                     break;
                 default:
@@ -69,7 +69,7 @@ namespace ChargeMaster.Choose
 
         private void selectCount()
         {
-            if (mydata.BattType != 4 && mydata.BattType != 5)
+            if (mydata.BattType != (int)Core.BattType.NIMH && mydata.BattType != (int)Core.BattType.NICD)
             {
                 return;
             }
@@ -336,12 +336,12 @@ namespace ChargeMaster.Choose
         {
             int max = 0;
             int min = 0;
-            if (mydata.BattType < 4)
+            if (mydata.BattType < (int)Core.BattType.NIMH)
             {
                 min = 1;
                 max = 6;
             }
-            else if (mydata.BattType < 6)
+            else if (mydata.BattType < (int)Core.BattType.PB)
             {
                 min = 1;
                 max = 10;
@@ -405,15 +405,15 @@ namespace ChargeMaster.Choose
         private void btn_Mode_Click(object sender, RoutedEventArgs e)
         {
             Button bt = (Button)sender;
-            if (mydata.BattType < 4)
+            if (mydata.BattType < (int)Core.BattType.NIMH)
             {
                 mydata.LiPwmMode = bt.TabIndex;
             }
-            else if (mydata.BattType < 6)
+            else if (mydata.BattType < (int)Core.BattType.PB)
             {
                 mydata.NiPwmMode = bt.TabIndex;
             }
-            else if (mydata.BattType == 6)
+            else if (mydata.BattType == (int)Core.BattType.PB)
             {
                 mydata.PbPwmMode = bt.TabIndex;
             }
@@ -424,17 +424,17 @@ namespace ChargeMaster.Choose
         {
             Button[] btn;
             string[] st;
-            if (mydata.BattType < 4)
+            if (mydata.BattType < (int)Core.BattType.NIMH)
             {
                 btn = new Button[ChargeData.LiPwmMode_name.Length];
                 st = ChargeData.LiPwmMode_name;
             }
-            else if (mydata.BattType < 6)
+            else if (mydata.BattType < (int)Core.BattType.PB)
             {
                 btn = new Button[ChargeData.NiPwmMode_name.Length];
                 st = ChargeData.NiPwmMode_name;
             }
-            else if (mydata.BattType == 6)
+            else if (mydata.BattType == (int)Core.BattType.PB)
             {
                 btn = new Button[ChargeData.PbPwmMode_name.Length];
                 st = ChargeData.PbPwmMode_name;
