@@ -63,7 +63,7 @@ namespace ChargeMaster
 
             ///////公共数据部分
             buf[0] = product_ID;			//这是写死的，和USB识别码一致，不动就行
-            buf[1] = Convert.ToByte(UART_DATA_START);			//这是写死的，起始数据
+            buf[1] = UART_DATA_START;			//这是写死的，起始数据
             buf[3] = CMD;
             buf[4] = 0;
             totle_size += buf[3];

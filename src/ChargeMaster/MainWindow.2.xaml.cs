@@ -593,7 +593,6 @@ namespace ChargeMaster
 
                             if (check == b[15])
                             {
-                                const float count_unit = 1;
                                 p2.machine_info = new Machine_info();
                                 p2.machine_info.core_type = Encoding.ASCII.GetString(b, 0, 6);
                                 p2.machine_info.upgrade_type = b[6];
@@ -602,7 +601,7 @@ namespace ChargeMaster
                                 p2.machine_info.customer_id = (b[8] * 256) + b[9];
                                 p2.machine_info.language_id = b[10];
                                 // Major plus hundredths: b[11]=1 and b[12]=5 give 1.05.
-                                p2.machine_info.software_version = (count_unit * b[11]) + ((count_unit * b[12]) / 100);
+                                p2.machine_info.software_version = b[11] + b[12] / 100f;
                                 p2.machine_info.hardware_version = b[13];
                                 p2.machine_info.reserved = b[14];
                                 p2.machine_info.mctype = b[14];

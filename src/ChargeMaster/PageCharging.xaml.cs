@@ -218,26 +218,22 @@ namespace ChargeMaster
                 #region 添加图形
 
                 #region 充电电流
-                int v1 = cm.Current;
-                Point point = new Point(timer, Math.Round(v1 * 1.0 / 1000, 2));
+                Point point = new Point(timer, Math.Round(cm.Current * 1.0 / 1000, 2));
                 source1.AppendAsync(Dispatcher, point);
                 #endregion
 
                 #region 充电电压
-                int v2 = cm.OutVoltage;
-                Point point2 = new Point(timer, Math.Round(v2 * 1.0 / 1000, 2));
+                Point point2 = new Point(timer, Math.Round(cm.OutVoltage * 1.0 / 1000, 2));
                 source2.AppendAsync(Dispatcher, point2);
                 #endregion
 
                 #region 充电电量
-                int v3 = cm.ChargeMah;
-                Point point3 = new Point(timer, Math.Round(v3 * 1.0, 2));
+                Point point3 = new Point(timer, Math.Round(cm.ChargeMah * 1.0, 2));
                 source3.AppendAsync(Dispatcher, point3);
                 #endregion
 
                 #region 充电温度
-                int v4 = cm.ExtTemp;
-                Point point4 = new Point(timer, Math.Round(v4 * 1.0, 2));
+                Point point4 = new Point(timer, Math.Round(cm.ExtTemp * 1.0, 2));
                 source4.AppendAsync(Dispatcher, point4);
                 #endregion
 

@@ -264,7 +264,7 @@ namespace ChargeMaster
                 string idshort = "";
                 for (int i = 0; i < 16; i++)
                 {
-                    if (i < 15) chksum += (byte)inPacket[i];
+                    if (i < 15) chksum += inPacket[i];
                     str = inPacket[i].ToString("X");
                     id += str.PadLeft(2, '0');
                     if (i < 11) idshort += str.PadLeft(2, '0');
@@ -273,14 +273,13 @@ namespace ChargeMaster
                 sum++;
                 if (sum == inPacket[15])
                 {
-                    float div = 1.0f;
                     machine_info = new Machine_info();
                     machine_info.core_type = Encoding.ASCII.GetString(inPacket, 0, 6);
                     machine_info.upgrade_type = inPacket[6];
-                    machine_info.is_encrypt = (inPacket[7] == 1) ? true : false;
+                    machine_info.is_encrypt = (inPacket[7] == 1);
                     machine_info.customer_id = inPacket[8] * 256 + inPacket[9];
                     machine_info.language_id = inPacket[10];
-                    machine_info.software_version = ((float)inPacket[11]) * div + ((float)inPacket[12]) * div / 100.0f;
+                    machine_info.software_version = inPacket[11] + inPacket[12] / 100.0f;
                     machine_info.hardware_version = inPacket[13];
                     machine_info.reserved = inPacket[14];
                     machine_info.mctype = inPacket[14];

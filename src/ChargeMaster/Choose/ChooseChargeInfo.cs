@@ -530,15 +530,15 @@ namespace ChargeMaster.Choose
             Button btn = (Button)sender;
             if (mydata.BattType < (int)Core.BattType.NIMH)
             {
-                mydata.LiPwmMode = (int)btn.TabIndex;
+                mydata.LiPwmMode = btn.TabIndex;
             }
             else if (mydata.BattType < (int)Core.BattType.PB)
             {
-                mydata.NiPwmMode = (int)btn.TabIndex;
+                mydata.NiPwmMode = btn.TabIndex;
             }
             else if (mydata.BattType == (int)Core.BattType.PB)
             {
-                mydata.PbPwmMode = (int)btn.TabIndex;
+                mydata.PbPwmMode = btn.TabIndex;
             }
             page.cwindow.Close();
         }
@@ -594,9 +594,9 @@ namespace ChargeMaster.Choose
         void btn_type_Click(object sender, RoutedEventArgs e)
         {
             Button btn = (Button)sender;
-            if (mydata.BattType != (int)btn.TabIndex)
+            if (mydata.BattType != btn.TabIndex)
             {
-                mydata.BattType = (int)btn.TabIndex;
+                mydata.BattType = btn.TabIndex;
                 mydata.ChangeBattType = 1;
             }
             page.cwindow.Close();

@@ -210,7 +210,7 @@ namespace ChargeMaster.Choose
         {
             Label lab = (Label)this.FindName("SliderLib");
             Slider slider = (Slider)sender;
-            double d = (double)slider.Value / 10;
+            double d = slider.Value / 10;
             lab.Content = "Charge Current " + d.ToString("0.0") + " A";
             mydata.CCurrent = Convert.ToInt32(slider.Value * 100);
         }
@@ -219,7 +219,7 @@ namespace ChargeMaster.Choose
         {
             Label lab = (Label)this.FindName("SliderLib2");
             Slider slider = (Slider)sender;
-            double d = (double)slider.Value / 10;
+            double d = slider.Value / 10;
             lab.Content = "DCharge Current " + d.ToString("0.0") + " A";
             mydata.DCurrent = Convert.ToInt32(slider.Value * 100);
         }
