@@ -60,21 +60,21 @@ namespace ChargeMaster
         /// <summary>
         /// Keys under which each page is stored in the frame's resources.
         /// </summary>
-        private String strGuid1 = "homepage";
-        private String strGuid2 = "systempage";
-        private String strGuid3 = "progrompage";
-        private String strGuid4 = "charging";
-        private String strGuid5 = "help";
+        private String homePageKey = "homepage";
+        private String systemPageKey = "systempage";
+        private String programPageKey = "progrompage";
+        private String chargingPageKey = "charging";
+        private String helpPageKey = "help";
         /// <summary>
         /// 0 on the first connect attempt, which only probes for the device; set to 1 afterwards so
         /// later arrivals also run the full query.
         /// </summary>
-        private int CCflag ;
-        private PageHome p1;
-        private PageSystem p2;
-        private PageProgrom p3;
-        private PageCharging p4;
-        private Help p5;
+        private int firstProbeDone ;
+        private PageHome homePage;
+        private PageSystem systemPage;
+        private PageProgrom programPage;
+        private PageCharging chargingPage;
+        private Help helpPage;
         /// <summary>
         /// While true, Home shows the charging page and the other menu buttons do nothing.
         /// </summary>
@@ -143,22 +143,22 @@ namespace ChargeMaster
             usbSendConnectData();
             // Every page is built once and cached; navigation reuses these instances, so their
             // state survives switching pages.
-            p1 = new PageHome();
-            frm.Resources.Add(strGuid1, p1);
-            p1.ParentWindow=this;
-            frm.Navigate(p1);
-            p2 = new PageSystem();
-            frm.Resources.Add(strGuid2, p2);
-            p2.ParentWindow = this;
-            p3 = new PageProgrom();
-            frm.Resources.Add(strGuid3, p3);
-            p3.ParentWindow=this;
-            p4 = new PageCharging();
-            frm.Resources.Add(strGuid4, p4);
-            p4.ParentWindow = this;
-            p5 = new Help();
-            frm.Resources.Add(strGuid5, p5);
-            p5.ParentWindow = this;
+            homePage = new PageHome();
+            frm.Resources.Add(homePageKey, homePage);
+            homePage.ParentWindow=this;
+            frm.Navigate(homePage);
+            systemPage = new PageSystem();
+            frm.Resources.Add(systemPageKey, systemPage);
+            systemPage.ParentWindow = this;
+            programPage = new PageProgrom();
+            frm.Resources.Add(programPageKey, programPage);
+            programPage.ParentWindow=this;
+            chargingPage = new PageCharging();
+            frm.Resources.Add(chargingPageKey, chargingPage);
+            chargingPage.ParentWindow = this;
+            helpPage = new Help();
+            frm.Resources.Add(helpPageKey, helpPage);
+            helpPage.ParentWindow = this;
 
             byte[] data;
 
@@ -172,9 +172,9 @@ namespace ChargeMaster
             if (data.Length > 1 && data[0] == '1' && data[1] == '0' && data[2] == '0'
                  && data[3] == '0' && data[4] == '6' && data[5] == '9')
             {
-                p1.setMaxCellFlag = 1;
-                p1.setMaxcellp1();
-                p4.cell8Flag = 1;
+                homePage.setMaxCellFlag = 1;
+                homePage.setMaxCell();
+                chargingPage.cell8Flag = 1;
 
             }
             DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STATUS_FEED);
@@ -184,22 +184,22 @@ namespace ChargeMaster
                 // Integer division truncates: with data[4]=55 and data[5]=20 the flagged branch
                 // passes 55 and 2, the other 5 and 2. The flagged branch also lets the program
                 // page's cell selector reach 8 instead of 6.
-                if (p4.cell8Flag == 1)
+                if (chargingPage.cell8Flag == 1)
                 {
-                    p1.ChgCurrent(data[4], data[5] / 10);
-                    p3.CurrentChange(data[4], data[5] / 10);
+                    homePage.ChgCurrent(data[4], data[5] / 10);
+                    programPage.CurrentChange(data[4], data[5] / 10);
 
-                    p3.cell8flag = 1;
-                    p3.cob_cell.Maximum = 8;
-                    p2.cell8flag = 1;
+                    programPage.cell8flag = 1;
+                    programPage.cob_cell.Maximum = 8;
+                    systemPage.cell8flag = 1;
                 }
                 else
                 {
-                    p1.ChgCurrent(data[4] / 10, data[5] / 10);
-                    p3.CurrentChange(data[4] / 10, data[5] / 10);
-                    p3.cell8flag = 0;
-                    p3.cob_cell.Maximum = 6;
-                    p2.cell8flag = 0;
+                    homePage.ChgCurrent(data[4] / 10, data[5] / 10);
+                    programPage.CurrentChange(data[4] / 10, data[5] / 10);
+                    programPage.cell8flag = 0;
+                    programPage.cob_cell.Maximum = 6;
+                    systemPage.cell8flag = 0;
                 }
 
                 // Values 1 and 4 send the stop command before showing home; 2 and 3 only show
@@ -208,20 +208,20 @@ namespace ChargeMaster
                 {
 
                     DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STOP_CHARGER);
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                 }
                 else if (data[0] == 2)
                 {
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                 }
                 else if (data[0] == 3)
                 {
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                 }
                 else if (data[0] == 4)
                 {
                     DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_STOP_CHARGER);
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                 }
 
             }
@@ -235,11 +235,11 @@ namespace ChargeMaster
         {
             if (ischarging)
             {
-                frm.Navigate(p4);
+                frm.Navigate(chargingPage);
             }
             else
             {
-                frm.Navigate(p1);
+                frm.Navigate(homePage);
             }
             setActive(1);
 
@@ -251,7 +251,7 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p2);
+            frm.Navigate(systemPage);
             setActive(2);
         }
 
@@ -261,7 +261,7 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p3);
+            frm.Navigate(programPage);
             setActive(3);
         }
         private void uC_Button1_MouseUp(object sender, MouseButtonEventArgs e)
@@ -270,7 +270,7 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p5);
+            frm.Navigate(helpPage);
             setActive(5);
         }
         /// <summary>
@@ -320,25 +320,25 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p4);
+            frm.Navigate(chargingPage);
             ischarging = true;
-            p4.startCharging();
+            chargingPage.startCharging();
             int which;
             if (batetype == 0 || batetype == 1 || batetype == 2 || batetype == 3)
             {
                 which = 0;
-                p4.FitToView.Margin = new Thickness(369, 186, 0, 0);
-                p4.btn_fullscreen.Margin = new Thickness(474, 186, 0, 0);
+                chargingPage.FitToView.Margin = new Thickness(369, 186, 0, 0);
+                chargingPage.btn_fullscreen.Margin = new Thickness(474, 186, 0, 0);
             }
             else
             {
                 which = 1;
-                p4.FitToView.Margin = new Thickness(369, 30, 0, 0);
-                p4.btn_fullscreen.Margin = new Thickness(474, 30, 0, 0);
+                chargingPage.FitToView.Margin = new Thickness(369, 30, 0, 0);
+                chargingPage.btn_fullscreen.Margin = new Thickness(474, 30, 0, 0);
             }
-            p4.bindData();
-            p4.ChangeHiden(which);
-            p4.clearpic();
+            chargingPage.bindData();
+            chargingPage.ChangeHiden(which);
+            chargingPage.clearpic();
 
         }
         /// <summary>
@@ -349,7 +349,7 @@ namespace ChargeMaster
         {
             ischarging = false;
 
-            frm.Navigate(p1);
+            frm.Navigate(homePage);
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace ChargeMaster
         /// <summary>
         /// Runs only while not connected. It sets the port's ids and probes for the device; after
         /// the first call it also reads currents (status feed), the cell code and the identity
-        /// record (machine id). Any exception shows "Connecting" in white, and CCflag is set only
+        /// record (machine id). Any exception shows "Connecting" in white, and firstProbeDone is set only
         /// if no step threw or returned early.
         /// </summary>
         private void usbSendConnectData()
@@ -505,7 +505,7 @@ namespace ChargeMaster
                     usb.VendorId = 0;
                     usb.CheckDevicePresent();
 
-                    if (CCflag == 1)
+                    if (firstProbeDone == 1)
                     {
                         byte[] data;
 
@@ -515,8 +515,8 @@ namespace ChargeMaster
                         {
                             // Currents are applied scaled by ten first, then applied again with
                             // data[4] unscaled if the cell code matches below.
-                            p1.ChgCurrent(data[4] / 10, data[5] / 10);
-                            p3.CurrentChange(data[4] / 10, data[5] / 10);
+                            homePage.ChgCurrent(data[4] / 10, data[5] / 10);
+                            programPage.CurrentChange(data[4] / 10, data[5] / 10);
                         }
 
                         DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
@@ -527,32 +527,32 @@ namespace ChargeMaster
                             if (data1[0] == '1' && data1[1] == '0' && data1[2] == '0'
                                 && data1[3] == '0' && data1[4] == '6' && data1[5] == '9')
                             {
-                                p1.setMaxCellFlag = 1;
-                                p4.cell8Flag = 1;
+                                homePage.setMaxCellFlag = 1;
+                                chargingPage.cell8Flag = 1;
 
-                                p3.cell8flag = 1;
+                                programPage.cell8flag = 1;
                                 if (data.Length > 1)
                                 {
-                                    p1.ChgCurrent(data[4], data[5] / 10);
-                                    p3.CurrentChange(data[4], data[5] / 10);
+                                    homePage.ChgCurrent(data[4], data[5] / 10);
+                                    programPage.CurrentChange(data[4], data[5] / 10);
                                 }
-                                p3.cob_cell.Maximum = 8;
-                                p2.cell8flag = 1;
+                                programPage.cob_cell.Maximum = 8;
+                                systemPage.cell8flag = 1;
                             }
                             else
                             {
-                                p1.setMaxCellFlag = 0;
-                                p4.cell8Flag = 0;
+                                homePage.setMaxCellFlag = 0;
+                                chargingPage.cell8Flag = 0;
 
-                                p3.cell8flag = 0;
-                                p3.cob_cell.Maximum = 6;
-                                p2.cell8flag = 0;
+                                programPage.cell8flag = 0;
+                                programPage.cob_cell.Maximum = 6;
+                                systemPage.cell8flag = 0;
                                
                             }
-                            p1.setMaxcellp1();
+                            homePage.setMaxCell();
                         }
                         // The machine-id command is sent again and its reply read as the 16-byte
-                        // identity record; a failed send ends the call before CCflag is set.
+                        // identity record; a failed send ends the call before firstProbeDone is set.
                         if (DealtransferData.sendData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID) == false)
                             return;
                         b = DealtransferData.getData(DealtransferData.CMD_PHONE_TO_MCU_MACHINE_ID);
@@ -593,43 +593,43 @@ namespace ChargeMaster
 
                             if (check == b[15])
                             {
-                                p2.machine_info = new Machine_info();
-                                p2.machine_info.core_type = Encoding.ASCII.GetString(b, 0, 6);
-                                p2.machine_info.upgrade_type = b[6];
-                                p2.machine_info.is_encrypt = (b[7] == 1);
+                                systemPage.machine_info = new Machine_info();
+                                systemPage.machine_info.core_type = Encoding.ASCII.GetString(b, 0, 6);
+                                systemPage.machine_info.upgrade_type = b[6];
+                                systemPage.machine_info.is_encrypt = (b[7] == 1);
                                 // Big-endian: b[8]=0x01 and b[9]=0x2C give 300.
-                                p2.machine_info.customer_id = (b[8] * 256) + b[9];
-                                p2.machine_info.language_id = b[10];
+                                systemPage.machine_info.customer_id = (b[8] * 256) + b[9];
+                                systemPage.machine_info.language_id = b[10];
                                 // Major plus hundredths: b[11]=1 and b[12]=5 give 1.05.
-                                p2.machine_info.software_version = b[11] + b[12] / 100f;
-                                p2.machine_info.hardware_version = b[13];
-                                p2.machine_info.reserved = b[14];
-                                p2.machine_info.mctype = b[14];
-                                p2.machine_info.checksum = b[15];
-                                p2.machine_info.machine_id = machine_id;
+                                systemPage.machine_info.software_version = b[11] + b[12] / 100f;
+                                systemPage.machine_info.hardware_version = b[13];
+                                systemPage.machine_info.reserved = b[14];
+                                systemPage.machine_info.mctype = b[14];
+                                systemPage.machine_info.checksum = b[15];
+                                systemPage.machine_info.machine_id = machine_id;
                                 // core_type, set from the first six ASCII bytes above, ends up
                                 // holding the hex core_id.
-                                p2.machine_info.core_type = core_id;
+                                systemPage.machine_info.core_type = core_id;
 
                                 // Versions below 1.02, such as 1.01, are shown as 1.02.
-                                if (p2.machine_info.software_version < 1.02)
+                                if (systemPage.machine_info.software_version < 1.02)
                                 {
-                                    p2.lb_version.Content = "1.02";
+                                    systemPage.lb_version.Content = "1.02";
                                 }
                                 else
                                 {
-                                    p2.lb_version.Content = p2.machine_info.software_version.ToString("0.00");
+                                    systemPage.lb_version.Content = systemPage.machine_info.software_version.ToString("0.00");
                                 }
                                 // A record starting with exactly these six bytes sets
                                 // updateversions to 1 on the system page; any other sets 0.
                                 if (b[0] == 0x36 && b[1] == 0x78 && b[2] == 0x38
                             && b[3] == 0x30 && b[4] == 0x2b && b[5] == 0x00)
                                 {
-                                    p2.updateversions = 1;
+                                    systemPage.updateversions = 1;
                                 }
                                 else
                                 {
-                                    p2.updateversions = 0;
+                                    systemPage.updateversions = 0;
                                 }
 
                             }
@@ -637,10 +637,10 @@ namespace ChargeMaster
                         else
                         {
                             // A timed-out identity reply clears the system page's machine info.
-                            p2.machine_info = null;
+                            systemPage.machine_info = null;
                         }
                     }
-                    CCflag = 1;
+                    firstProbeDone = 1;
                 }
                 catch (Exception e)
                 {
@@ -684,8 +684,8 @@ namespace ChargeMaster
         /// </summary>
         public void chageHomeChagedata(int id)
         {
-            p1.all_charge_model_Selection(id);
-            frm.Navigate(p1);
+            homePage.all_charge_model_Selection(id);
+            frm.Navigate(homePage);
             setActive(1);
         }
 

@@ -20,20 +20,20 @@ namespace ChargeMaster
 {
     public partial class MainWindow : Window
     {
-        private PageHome p1;
-        private PageSystem p2;
-        private PageProgrom p3;
-        private PageCharging p4;
+        private PageHome homePage;
+        private PageSystem systemPage;
+        private PageProgrom programPage;
+        private PageCharging chargingPage;
         /// <summary>
         /// Set only by startCharging and endCharging; while true, Home shows the charging page and
         /// the System and Program buttons do nothing.
         /// </summary>
         public bool ischarging;
         private UsbHidPort usb;
-        private string strGuid1 = "homepage";
-        private string strGuid2 = "systempage";
-        private string strGuid3 = "progrompage";
-        private string strGuid4 = "charging";
+        private string homePageKey = "homepage";
+        private string systemPageKey = "systempage";
+        private string programPageKey = "progrompage";
+        private string chargingPageKey = "charging";
 
         /// <summary>
         /// Static so the static send and poll methods can be called without an instance; set and
@@ -95,22 +95,22 @@ namespace ChargeMaster
             // true when the device is asked.
             usbSendConnectData();
 
-            p1 = new PageHome();
-            frm.Resources.Add(strGuid1, p1);
-            p1.ParentWindow = this;
-            frm.Navigate(p1);
+            homePage = new PageHome();
+            frm.Resources.Add(homePageKey, homePage);
+            homePage.ParentWindow = this;
+            frm.Navigate(homePage);
 
-            p2 = new PageSystem();
-            frm.Resources.Add(strGuid2, p2);
-            p2.ParentWindow = this;
+            systemPage = new PageSystem();
+            frm.Resources.Add(systemPageKey, systemPage);
+            systemPage.ParentWindow = this;
 
-            p3 = new PageProgrom();
-            frm.Resources.Add(strGuid3, p3);
-            p3.ParentWindow = this;
+            programPage = new PageProgrom();
+            frm.Resources.Add(programPageKey, programPage);
+            programPage.ParentWindow = this;
 
-            p4 = new PageCharging();
-            frm.Resources.Add(strGuid4, p4);
-            p4.ParentWindow = this;
+            chargingPage = new PageCharging();
+            frm.Resources.Add(chargingPageKey, chargingPage);
+            chargingPage.ParentWindow = this;
 
             // The reply's first byte picks the page: 1 opens charging with bytes 1 and 3 passed to
             // the home page's charge model; 2, 3 and 4 open home, and 4 first sends another byte.
@@ -121,26 +121,26 @@ namespace ChargeMaster
             {
                 if (data[0] == 1)
                 {
-                    frm.Navigate(p4);
+                    frm.Navigate(chargingPage);
                     ischarging = true;
-                    p1.setChargeModel(Convert.ToInt16(data[1]), Convert.ToInt16(data[3]));
-                    p4.startCharging();
+                    homePage.setChargeModel(Convert.ToInt16(data[1]), Convert.ToInt16(data[3]));
+                    chargingPage.startCharging();
                     return;
                 }
                 if (data[0] == 2)
                 {
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                     return;
                 }
                 if (data[0] == 3)
                 {
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                     return;
                 }
                 if (data[0] == 4)
                 {
                     DealtransferData.sendData((byte)254);
-                    frm.Navigate(p1);
+                    frm.Navigate(homePage);
                 }
             }
         }
@@ -149,11 +149,11 @@ namespace ChargeMaster
         {
             if (ischarging)
             {
-                frm.Navigate(p4);
+                frm.Navigate(chargingPage);
             }
             else
             {
-                frm.Navigate(p1);
+                frm.Navigate(homePage);
             }
             setActive(1);
         }
@@ -164,7 +164,7 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p2);
+            frm.Navigate(systemPage);
             setActive(2);
         }
 
@@ -174,7 +174,7 @@ namespace ChargeMaster
             {
                 return;
             }
-            frm.Navigate(p3);
+            frm.Navigate(programPage);
             setActive(3);
         }
 
@@ -212,16 +212,16 @@ namespace ChargeMaster
         {
             if (usbStatus)
             {
-                frm.Navigate(p4);
+                frm.Navigate(chargingPage);
                 ischarging = true;
-                p4.startCharging();
+                chargingPage.startCharging();
             }
         }
 
         public void endCharging()
         {
             ischarging = false;
-            frm.Navigate(p1);
+            frm.Navigate(homePage);
         }
 
         /// <summary>
@@ -423,8 +423,8 @@ namespace ChargeMaster
         /// </summary>
         public void chageHomeChagedata(int id)
         {
-            p1.all_charge_model_Selection(id);
-            frm.Navigate(p1);
+            homePage.all_charge_model_Selection(id);
+            frm.Navigate(homePage);
             setActive(1);
         }
     }

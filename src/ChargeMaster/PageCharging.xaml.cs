@@ -20,10 +20,10 @@ namespace ChargeMaster
     /// </summary>
     public partial class PageCharging : Page
     {
-        ObservableDataSource<System.Windows.Point> source1;
-        ObservableDataSource<System.Windows.Point> source2;
-        ObservableDataSource<System.Windows.Point> source3;
-        ObservableDataSource<System.Windows.Point> source4;
+        ObservableDataSource<System.Windows.Point> currentSource;
+        ObservableDataSource<System.Windows.Point> voltageSource;
+        ObservableDataSource<System.Windows.Point> capacitySource;
+        ObservableDataSource<System.Windows.Point> temperatureSource;
         //The graph display parameter
 
         private MainWindow parentWindow;
@@ -49,18 +49,18 @@ namespace ChargeMaster
         {
             InitializeComponent();
             // Each source is shown on the plotters whose axis titles name it.
-            source1 = new ObservableDataSource<System.Windows.Point>();
-            source2 = new ObservableDataSource<System.Windows.Point>();
-            source3 = new ObservableDataSource<System.Windows.Point>();
-            source4 = new ObservableDataSource<System.Windows.Point>();
-            plotter.AddLineGraph(source1);
-            plotter5.AddLineGraph(source1);
-            plotter2.AddLineGraph(source2);
-            plotter6.AddLineGraph(source2);
-            plotter3.AddLineGraph(source3);
-            plotter7.AddLineGraph(source3);
-            plotter4.AddLineGraph(source4);
-            plotter8.AddLineGraph(source4);
+            currentSource = new ObservableDataSource<System.Windows.Point>();
+            voltageSource = new ObservableDataSource<System.Windows.Point>();
+            capacitySource = new ObservableDataSource<System.Windows.Point>();
+            temperatureSource = new ObservableDataSource<System.Windows.Point>();
+            plotter.AddLineGraph(currentSource);
+            plotter5.AddLineGraph(currentSource);
+            plotter2.AddLineGraph(voltageSource);
+            plotter6.AddLineGraph(voltageSource);
+            plotter3.AddLineGraph(capacitySource);
+            plotter7.AddLineGraph(capacitySource);
+            plotter4.AddLineGraph(temperatureSource);
+            plotter8.AddLineGraph(temperatureSource);
         }
 
         public MainWindow ParentWindow
@@ -69,7 +69,7 @@ namespace ChargeMaster
             set { parentWindow = value; }
         }
 
-        int flg = 0;
+        int shownPlotter = 0;
         public void ChangeHiden(int a)
         {
             BateTypeFlag = a;
@@ -88,7 +88,7 @@ namespace ChargeMaster
 
                 label1.Visibility = Visibility.Collapsed;
 
-                flg = 5;
+                shownPlotter = 5;
                 plotter5.FitToView();
             }
             else
@@ -105,7 +105,7 @@ namespace ChargeMaster
 
                 label1.Visibility = Visibility.Visible;
 
-                flg = 1;
+                shownPlotter = 1;
                 plotter.FitToView();
             }
         }  
@@ -127,9 +127,9 @@ namespace ChargeMaster
                 }
                 else if (inPacket[0] == 4)
                 {
-                    int aa = inPacket[1] * 256 + inPacket[2];
+                    int errorCode = inPacket[1] * 256 + inPacket[2];
 
-                    switch (aa)
+                    switch (errorCode)
                     {
                         case 0x0100: Xceed.Wpf.Toolkit.MessageBox.Show("INT.TEMP TOO HI"); break;
                         case 0x0200: Xceed.Wpf.Toolkit.MessageBox.Show("EXT.TEMP TOO HI"); break;
@@ -209,32 +209,32 @@ namespace ChargeMaster
                 if (timer == 1)
                 {
                     Point point1 = new Point(0, 0);
-                    source1.AppendAsync(Dispatcher, point1);
-                    source2.AppendAsync(Dispatcher, point1);
-                    source3.AppendAsync(Dispatcher, point1);
-                    source4.AppendAsync(Dispatcher, point1);
+                    currentSource.AppendAsync(Dispatcher, point1);
+                    voltageSource.AppendAsync(Dispatcher, point1);
+                    capacitySource.AppendAsync(Dispatcher, point1);
+                    temperatureSource.AppendAsync(Dispatcher, point1);
                 }
 
                 #region 添加图形
 
                 #region 充电电流
                 Point point = new Point(timer, Math.Round(cm.Current * 1.0 / 1000, 2));
-                source1.AppendAsync(Dispatcher, point);
+                currentSource.AppendAsync(Dispatcher, point);
                 #endregion
 
                 #region 充电电压
                 Point point2 = new Point(timer, Math.Round(cm.OutVoltage * 1.0 / 1000, 2));
-                source2.AppendAsync(Dispatcher, point2);
+                voltageSource.AppendAsync(Dispatcher, point2);
                 #endregion
 
                 #region 充电电量
                 Point point3 = new Point(timer, Math.Round(cm.ChargeMah * 1.0, 2));
-                source3.AppendAsync(Dispatcher, point3);
+                capacitySource.AppendAsync(Dispatcher, point3);
                 #endregion
 
                 #region 充电温度
                 Point point4 = new Point(timer, Math.Round(cm.ExtTemp * 1.0, 2));
-                source4.AppendAsync(Dispatcher, point4);
+                temperatureSource.AppendAsync(Dispatcher, point4);
                 #endregion
 
                 #endregion
@@ -283,7 +283,7 @@ namespace ChargeMaster
 
                         label1.Visibility = Visibility.Collapsed;
 
-                        flg = 5;
+                        shownPlotter = 5;
                         plotter5.FitToView();
                     }
                     else
@@ -300,7 +300,7 @@ namespace ChargeMaster
 
                         label1.Visibility = Visibility.Visible;
 
-                        flg = 1;
+                        shownPlotter = 1;
                         plotter.FitToView();
                     }
                 }
@@ -368,10 +368,10 @@ namespace ChargeMaster
                     simThread.Start();
                 }
 
-            source1.Collection.Clear();
-            source2.Collection.Clear();
-            source3.Collection.Clear();
-            source4.Collection.Clear();
+            currentSource.Collection.Clear();
+            voltageSource.Collection.Clear();
+            capacitySource.Collection.Clear();
+            temperatureSource.Collection.Clear();
             timer = 0;
             lab_type.Content = PageHome.batttype;
             lab_model.Content = PageHome.battoption;
@@ -426,10 +426,10 @@ namespace ChargeMaster
 
             if (cm.ChargeTimer == 1)
             {
-                source1.Collection.Clear();
-                source2.Collection.Clear();
-                source3.Collection.Clear();
-                source4.Collection.Clear();
+                currentSource.Collection.Clear();
+                voltageSource.Collection.Clear();
+                capacitySource.Collection.Clear();
+                temperatureSource.Collection.Clear();
                 timer = 0;
             }
             return cm;
@@ -450,7 +450,7 @@ namespace ChargeMaster
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Collapsed;
 
-                flg = 6;
+                shownPlotter = 6;
                 plotter6.FitToView();
                 return;
             }
@@ -464,7 +464,7 @@ namespace ChargeMaster
             plotter7.Visibility = Visibility.Collapsed;
             plotter8.Visibility = Visibility.Collapsed;
 
-            flg = 2;
+            shownPlotter = 2;
             plotter2.FitToView();
         }
 
@@ -483,7 +483,7 @@ namespace ChargeMaster
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Collapsed;
 
-                flg = 5;
+                shownPlotter = 5;
                 plotter5.FitToView();
             }
             else
@@ -498,7 +498,7 @@ namespace ChargeMaster
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Collapsed;
 
-                flg = 1;
+                shownPlotter = 1;
                 plotter.FitToView();
             }
         }
@@ -517,7 +517,7 @@ namespace ChargeMaster
                 plotter6.Visibility = Visibility.Collapsed;
                 plotter7.Visibility = Visibility.Visible;
                 plotter8.Visibility = Visibility.Collapsed;
-                flg = 7;
+                shownPlotter = 7;
                 plotter7.FitToView();
             }
             else
@@ -530,7 +530,7 @@ namespace ChargeMaster
                 plotter6.Visibility = Visibility.Collapsed;
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Collapsed;
-                flg = 3;
+                shownPlotter = 3;
                 plotter3.FitToView();
             }
         }
@@ -548,7 +548,7 @@ namespace ChargeMaster
                 plotter6.Visibility = Visibility.Collapsed;
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Visible;
-                flg = 8;
+                shownPlotter = 8;
                 plotter8.FitToView();
             }
             else
@@ -561,14 +561,14 @@ namespace ChargeMaster
                 plotter6.Visibility = Visibility.Collapsed;
                 plotter7.Visibility = Visibility.Collapsed;
                 plotter8.Visibility = Visibility.Collapsed;
-                flg = 4;
+                shownPlotter = 4;
                 plotter4.FitToView();
             }
         }
 
         private void FitToView_Click(object sender, RoutedEventArgs e)
         {
-            switch (flg)
+            switch (shownPlotter)
             {
                 case 1: plotter.FitToView(); break;
                 case 2: plotter2.FitToView(); break;
@@ -586,44 +586,44 @@ namespace ChargeMaster
         private void btn_fullscreen_Click(object sender, RoutedEventArgs e)
         {
             FullScreen fullscreen;
-            if (flg == 1)
+            if (shownPlotter == 1)
             {
-                fullscreen = new FullScreen(source1, "Current(A)");
+                fullscreen = new FullScreen(currentSource, "Current(A)");
                 fullscreen.Title = "Current";
             }
-            else if (flg == 2)
+            else if (shownPlotter == 2)
             {
-                fullscreen = new FullScreen(source2, "Voltage(V)");
+                fullscreen = new FullScreen(voltageSource, "Voltage(V)");
                 fullscreen.Title = "Voltage";
             }
-            else if (flg == 3)
+            else if (shownPlotter == 3)
             {
-                fullscreen = new FullScreen(source3, "Capacity(mAh)");
+                fullscreen = new FullScreen(capacitySource, "Capacity(mAh)");
                 fullscreen.Title = "Capacity";
             }
-            else if (flg == 4)
+            else if (shownPlotter == 4)
             {
-                fullscreen = new FullScreen(source4, "Battery.Temperature(℃)");
+                fullscreen = new FullScreen(temperatureSource, "Battery.Temperature(℃)");
                 fullscreen.Title = "Battery.Temperature";
             }
-            else if (flg == 5)
+            else if (shownPlotter == 5)
             {
-                fullscreen = new FullScreen(source1, "Current(A)");
+                fullscreen = new FullScreen(currentSource, "Current(A)");
                 fullscreen.Title = "Current";
             }
-            else if (flg == 6)
+            else if (shownPlotter == 6)
             {
-                fullscreen = new FullScreen(source2, "Voltage(V)");
+                fullscreen = new FullScreen(voltageSource, "Voltage(V)");
                 fullscreen.Title = "Voltage";
             }
-            else if (flg == 7)
+            else if (shownPlotter == 7)
             {
-                fullscreen = new FullScreen(source3, "Capacity(mAh)");
+                fullscreen = new FullScreen(capacitySource, "Capacity(mAh)");
                 fullscreen.Title = "Capacity";
             }
             else
             {
-                fullscreen = new FullScreen(source4, "Battery.Temperature(℃)");
+                fullscreen = new FullScreen(temperatureSource, "Battery.Temperature(℃)");
                 fullscreen.Title = "Battery.Temperature";
             }
             parentWindow.Hide();

@@ -23,7 +23,7 @@ namespace ChargeMaster
         public static string batttype = "";
         public static string battoption = "";
         /// <summary>
-        /// 1 when the device takes up to 8 cells; handed to the chooser by setMaxcellp1.
+        /// 1 when the device takes up to 8 cells; handed to the chooser by setMaxCell.
         /// </summary>
         public int setMaxCellFlag = 0;
         /// <summary>
@@ -64,7 +64,7 @@ namespace ChargeMaster
             showData();
         }
 
-        public void setMaxcellp1()
+        public void setMaxCell()
         {
             chooser.ChangeMaxCell(setMaxCellFlag);
         }

@@ -39,7 +39,7 @@ namespace ChargeMaster
             check_result,
             finsh
         };
-        String MachineTypeChess = "";
+        String machineTypeHex = "";
         int sendSize = 33;
         bool is_encrypt;
         ChargeData cdata;
@@ -64,7 +64,7 @@ namespace ChargeMaster
         FrimwareFile[] files;
         int[] files_id = new int[64];
         Dictionary<int, string> file_ids;
-        versions[] Vs;
+        versions[] serverVersions;
         uint dwResult, dwResult1, dwResult2;  
         volatile uint Percentage = 0 ;
         uint flag100 = 0;
@@ -123,7 +123,7 @@ namespace ChargeMaster
             files = new FrimwareFile[dt.Rows.Count];
             file_ids.Clear();
             firmwarelist.Items.Clear();
-            int cout = 0;
+            int count = 0;
             int i = 0;
             float ver;
             for (int n = 0; n < dt.Rows.Count; n++)
@@ -131,12 +131,12 @@ namespace ChargeMaster
                 DataRow row = dt.Rows[n];
                 if (row["SN"].ToString().Contains(machine_info.core_type)==true)
                 {
-                    MachineTypeChess = row["SN"].ToString().Substring(28, 2);
-                    if (System.Convert.ToByte(MachineTypeChess, 16) == machine_info.mctype)
+                    machineTypeHex = row["SN"].ToString().Substring(28, 2);
+                    if (System.Convert.ToByte(machineTypeHex, 16) == machine_info.mctype)
                     {
                         ver = float.Parse(row["softwareVersion"].ToString());
                         files[n] = new FrimwareFile((byte[])row["data"], (int)row["version_id"]);
-                        files_id[cout++] = n;
+                        files_id[count++] = n;
                         files[n].version = (int)(ver * 100);
                         files[n].content = row["content"].ToString();
                         firmwarelist.Items.Add("Click to install Version" + ver.ToString("0.00") + "frimware!");
@@ -173,21 +173,21 @@ namespace ChargeMaster
                 }
                 if (results != null)
                 {
-                    Vs = JSON.parse<versions[]>(results);
-                    for (int i = 0; i < Vs.Length; i++)
+                    serverVersions = JSON.parse<versions[]>(results);
+                    for (int i = 0; i < serverVersions.Length; i++)
                     {
-                        if (!file_ids.ContainsKey(Vs[i].id))
+                        if (!file_ids.ContainsKey(serverVersions[i].id))
                         {
                             byte[] data;
                             try
                             {
-                                data = request.DownloadData(Vs[i].download_url);
+                                data = request.DownloadData(serverVersions[i].download_url);
                             }
                             catch (WebException)
                             {
                                 continue;
                             }
-                            Access.SaveBinaryData(Vs[i].id, machine_info.machine_id, Vs[i].version, Vs[i].memo.en, data);
+                            Access.SaveBinaryData(serverVersions[i].id, machine_info.machine_id, serverVersions[i].version, serverVersions[i].memo.en, data);
                             updataflag = 1;
                         }
                     }

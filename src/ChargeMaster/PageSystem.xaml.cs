@@ -75,7 +75,7 @@ namespace ChargeMaster
         private FrimwareFile[] files;
         private Dictionary<int, string> file_ids;
 
-        private versions[] Vs;
+        private versions[] serverVersions;
 
         public PageSystem()
         {
@@ -147,21 +147,21 @@ namespace ChargeMaster
             }
             if (response != null)
             {
-                Vs = JSON.parse<versions[]>(response);
-                for (int i = 0; i < Vs.Length; i++)
+                serverVersions = JSON.parse<versions[]>(response);
+                for (int i = 0; i < serverVersions.Length; i++)
                 {
-                    if (!file_ids.ContainsKey(Vs[i].id))
+                    if (!file_ids.ContainsKey(serverVersions[i].id))
                     {
                         byte[] data;
                         try
                         {
-                            data = wc.DownloadData(Vs[i].download_url);
+                            data = wc.DownloadData(serverVersions[i].download_url);
                         }
                         catch (System.Net.WebException)
                         {
                             continue;
                         }
-                        Access.SaveBinaryData(Vs[i].id, machine_info.machine_id, Vs[i].version, Vs[i].memo, data);
+                        Access.SaveBinaryData(serverVersions[i].id, machine_info.machine_id, serverVersions[i].version, serverVersions[i].memo, data);
                         new_firmware = 1;
                     }
                 }
